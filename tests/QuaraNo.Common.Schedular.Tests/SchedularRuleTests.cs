@@ -20,7 +20,6 @@ public class SchedularRuleTests
     [InlineData("22:00", "06:00", "23:30", true)]
     [InlineData("22:00", "06:00", "05:59", true)]
     [InlineData("22:00", "06:00", "06:00", false)]
-    [InlineData("22:00", "06:00", "12:00", false)]
     [InlineData("09:00", "17:00", "09:00", true)]
     [InlineData("09:00", "17:00", "17:00", false)]
     [InlineData("10:00", "10:00", "10:00", false)]

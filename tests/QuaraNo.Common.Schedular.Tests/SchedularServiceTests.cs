@@ -12,6 +12,14 @@ public class SchedularServiceTests
     private static ScheduleItem Recorded(ConcurrentQueue<DateTime> handed) =>
         new() { Term = SchedularTerm.Minute, OnExecute = (_, time) => handed.Enqueue(time) };
 
+    private static ScheduleItem EverySecond(ConcurrentQueue<DateTime> handed)
+    {
+        var item = Recorded(handed);
+        item.Term = SchedularTerm.Seconds;
+        item.Quantity = 1;
+        return item;
+    }
+
     /// <summary>
     /// Starts a service that checks every second, with a ticker that runs every second beside the
     /// items, and returns once the ticker has run twice: its second run is queued at a later check,
@@ -25,7 +33,7 @@ public class SchedularServiceTests
         {
             service.Register(item);
         }
-        service.Register(new ScheduleItem { Term = SchedularTerm.Seconds, Quantity = 1, OnExecute = (_, time) => ticks.Enqueue(time) });
+        service.Register(EverySecond(ticks));
         service.SetTimeoutSeconds(1);
         service.Start();
         Assert.True(SpinWait.SpinUntil(() => ticks.Count >= 2, Timeout));
@@ -151,7 +159,7 @@ public class SchedularServiceTests
     {
         var handed = new ConcurrentQueue<DateTime>();
         var service = new SchedularService(new SchedularContainer(), new FakeLogger());
-        service.Register(new ScheduleItem { Term = SchedularTerm.Seconds, Quantity = 1, OnExecute = (_, time) => handed.Enqueue(time) });
+        service.Register(EverySecond(handed));
         service.SetTimeoutSeconds(1);
         service.Start();
         Assert.True(SpinWait.SpinUntil(() => !handed.IsEmpty, Timeout));
