@@ -8,7 +8,7 @@ public static class DateTimeExtensions
     public static DateTime RoundToSecond(this DateTime datetime) => datetime.AddTicks(-(datetime.Ticks % TimeSpan.TicksPerSecond));
 
     public static DateTime RoundToMilliseconds(this DateTime datetime) =>
-        datetime.AddMilliseconds(-1 * datetime.Millisecond);
+        datetime.AddTicks(-(datetime.Ticks % TimeSpan.TicksPerMillisecond));
 
     public static DateTime AddWeeks(this DateTime dateTime, int weeks)
         => dateTime.AddDays(7 * weeks);

@@ -54,10 +54,10 @@ public class SchedularService : IDisposable
     /// <remarks>If the scheduler is active, the specified timeout is applied immediately; otherwise, the
     /// value is stored for use when the scheduler starts. Call this method to customize how frequently the scheduler
     /// evaluates tasks for execution.</remarks>
-    /// <param name="seconds">The interval, in seconds, between scheduler checks. Negative values are treated as zero.</param>
+    /// <param name="seconds">The interval, in seconds, between scheduler checks. Values below one are treated as one.</param>
     public virtual void SetTimeoutSeconds(int seconds)
     {
-        _timerTimeoutSeconds = Math.Max(0, seconds);
+        _timerTimeoutSeconds = Math.Max(1, seconds);
         // A zero due time forces an immediate check with the new period.
         _timer?.Change(TimeSpan.Zero, TimerTimeout);
     }
@@ -119,7 +119,7 @@ public class SchedularService : IDisposable
         if (_timer != null)
         {
             // Stops further callbacks before disposing.
-            _timer.Change(0, 0);
+            _timer.Change(Timeout.Infinite, Timeout.Infinite);
             _timer.Dispose();
             _timer = null;
 
@@ -218,8 +218,8 @@ public class SchedularService : IDisposable
 
         List<DateTime> list = [];
 
-        // A null Quantity counts as 1.
-        var quantity = (int)schedule.Quantity.GetValueOrDefault(1);
+        // A null or zero Quantity counts as 1.
+        var quantity = (int)Math.Max(1, schedule.Quantity.GetValueOrDefault(1));
 
         // We start from the last run on and increment following each other until we exceed moment.
         DateTime proposalDateTime = lastRunOn;
@@ -250,10 +250,10 @@ public class SchedularService : IDisposable
 
     protected virtual DateTime GetNext(SchedularTerm? term, int quantity, DateTime from)
     {
-        // A null Term throws inside the timer callback whenever the item has a LastRunOn.
+        // A null Term has no next time, so an item without one runs only once.
         if (!term.HasValue)
         {
-            throw new NullReferenceException();
+            return DateTime.MaxValue;
         }
 
         if (term.HasValue)

@@ -8,6 +8,7 @@ public class HelperTests
         var time = new DateTime(2026, 12, 14, 10, 0, 0, 900);
 
         Assert.Equal(new DateTime(2026, 12, 14, 10, 0, 0), time.RoundToSecond());
+        Assert.Equal(time, time.AddTicks(5).RoundToMilliseconds());
         Assert.Equal(new DateTime(2026, 12, 28, 10, 0, 0, 900), time.AddWeeks(2));
     }
 

@@ -42,11 +42,13 @@ public class SchedularRuleTests
         Assert.False(service.Valid(onlyEnd, Day.Add(bound)));
     }
 
-    [Fact]
-    public void NullQuantityCountsAsOne()
+    [Theory]
+    [InlineData(null)]
+    [InlineData(0u)]
+    public void NullOrZeroQuantityCountsAsOne(uint? quantity)
     {
         var lastRunOn = Day.AddHours(10);
-        var item = new ScheduleItem { Term = SchedularTerm.Minute, Catchup = SchedularCatchup.Gainup, LastRunOn = lastRunOn };
+        var item = new ScheduleItem { Term = SchedularTerm.Minute, Quantity = quantity, Catchup = SchedularCatchup.Gainup, LastRunOn = lastRunOn };
 
         var matches = new CheckAt().Matches(lastRunOn.AddSeconds(210), item);
 
@@ -62,4 +64,8 @@ public class SchedularRuleTests
         Assert.Empty(service.Matches(moment, new ScheduleItem { Term = SchedularTerm.Seconds, LastRunOn = moment }));
         Assert.Empty(service.Matches(moment, new ScheduleItem { Term = SchedularTerm.Seconds, LastRunOn = moment.AddDays(1) }));
     }
+
+    [Fact]
+    public void ItemWithoutTermRunsOnlyOnce()
+        => Assert.Empty(new CheckAt().Matches(Day.AddHours(10), new ScheduleItem { LastRunOn = Day }));
 }
