@@ -165,9 +165,7 @@ public class SchedularService : IDisposable
         var proposals = MatchMoments(schedule, moment);
 
         // Windows are checked against the check moment only, not against each proposed time.
-        var matched = MatchScheduleOnLimits(proposals, moment);
-
-        return matched;
+        return MatchScheduleOnLimits(proposals, moment);
     }
 
     protected virtual void MatchAndExecute(List<IScheduleItem> schedule, DateTime moment)
@@ -196,7 +194,7 @@ public class SchedularService : IDisposable
                 continue;
             }
 
-            var list = CreateProposalList(schedule, moment, schedule.LastRunOn!.Value);
+            var list = CreateProposalList(schedule, moment, schedule.LastRunOn.Value);
 
             if (!list.IsEmpty())
             {
@@ -292,7 +290,7 @@ public class SchedularService : IDisposable
         // Only with both bounds set is matching to the minute and able to wrap past midnight.
         if (model.TimeStart != null && model.TimeEnd != null)
         {
-            return moment.InBetween((TimeSpan)model.TimeStart, model.TimeEnd.Value);
+            return moment.InBetween(model.TimeStart.Value, model.TimeEnd.Value);
         }
 
         // A single bound is compared at full precision, with start inclusive and end exclusive.
@@ -368,15 +366,13 @@ public class SchedularService : IDisposable
             // the queue.
             while (!ShutdownRequested && _queue.TryDequeue(out var item))
             {
-                var now = DateTime.Now;
-
                 var schedule = item.Instance;
 
                 try
                 {
                     // The callback receives the proposal time. It falls back to the check time,
                     // then to now.
-                    schedule.OnExecute?.Invoke(schedule, item.Moment ?? item.RunTime ?? now);
+                    schedule.OnExecute?.Invoke(schedule, item.Moment ?? item.RunTime ?? DateTime.Now);
                     // HasRun is set only when no exception was thrown, including when OnExecute is
                     // null.
                     schedule.HasRun = true;
