@@ -20,16 +20,16 @@ public static class DateTimeExtensions
     public static bool InBetween(this DateTime dateTime, TimeSpan start, TimeSpan end)
     {
         var time = dateTime.TimeOfDay;
-        var start1 = new TimeSpan(start.Hours, start.Minutes, 0);
-        var end1 = new TimeSpan(end.Hours, end.Minutes, 0);
+        var startToMinute = new TimeSpan(start.Hours, start.Minutes, 0);
+        var endToMinute = new TimeSpan(end.Hours, end.Minutes, 0);
 
         // A start after the end wraps past midnight: 22:00–06:00 matches 23:30 and 05:59 but not
         // 06:00.
-        if (start1 > end1)
+        if (startToMinute > endToMinute)
         {
-            return (start1 <= time) || (time < end1);
+            return (startToMinute <= time) || (time < endToMinute);
         }
 
-        return (start1 <= time) && (time < end1);
+        return (startToMinute <= time) && (time < endToMinute);
     }
 }

@@ -180,11 +180,11 @@ public class SchedularService : IDisposable
         ExecuteSchedule(matches, moment);
     }
 
-    protected virtual Dictionary<IScheduleItem, List<DateTime>> MatchMoments(List<IScheduleItem> activeScheduleLines, DateTime moment)
+    protected virtual Dictionary<IScheduleItem, List<DateTime>> MatchMoments(List<IScheduleItem> scheduleItems, DateTime moment)
     {
         Dictionary<IScheduleItem, List<DateTime>> proposals = [];
 
-        foreach (var schedule in activeScheduleLines)
+        foreach (var schedule in scheduleItems)
         {
             // Never ran, run on next moment
             if (!schedule.LastRunOn.HasValue)
